@@ -29,7 +29,7 @@ public class StatisticsBehavior : MonoBehaviour
         }
     }
 
-    public IEnv env;
+    public IEnv env = new ApplicationWrapper();
 
     private double _lastTime;
     public List<Frame> Frames = new List<Frame>();
