@@ -139,20 +139,22 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Fills the target with the background colour, then passes it through the OnRenderImage
-        /// of each behaviour on the camera's object.
+        /// Renders the background colour, passes it through the OnRenderImage of each behaviour
+        /// on the camera's object, each into a new texture, and copies the result to the target.
         /// </summary>
         public void Render()
         {
             if (!targetTexture) return;
-            targetTexture.Fill(backgroundColor);
+            var src = new RenderTexture(targetTexture.width, targetTexture.height, 0);
+            src.Fill(backgroundColor);
             foreach (var effect in gameObject.components.OfType<Behaviour>().Where(b => b.active).ToList())
             {
                 if (Player.Method(effect.GetType(), "OnRenderImage") == null) continue;
-                var src = new RenderTexture(targetTexture.width, targetTexture.height, 0);
-                Graphics.Blit(targetTexture, src);
-                Player.Send(effect, "OnRenderImage", src, targetTexture);
+                var dest = new RenderTexture(src.width, src.height, 0);
+                Player.Send(effect, "OnRenderImage", src, dest);
+                src = dest;
             }
+            Graphics.Blit(src, targetTexture);
         }
     }
 
