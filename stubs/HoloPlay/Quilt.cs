@@ -40,6 +40,11 @@ namespace HoloPlay
         public float nearClipFactor = 1f;
         public float farClipFactor = 1f;
 
+        void Awake()
+        {
+            SetupCam();
+        }
+
         /// <summary>
         /// Makes the camera on a child object when there is none, and turns it by
         /// deltaHorizontalAngle about Y.
