@@ -36,6 +36,8 @@ public class DemoTests : World
         Assert.Equal(3, new[] { "A", "B", "C" }.Count(s => text.Contains("Scene " + s + ": ")));
         var rows = File.ReadAllLines(csv).Skip(1).Where(l => l.Length > 0).Select(l => l.Split(',')[^4]).Distinct();
         Assert.Equal(new[] { "A", "B", "C" }, rows);
+        File.Delete(summary);
+        File.Delete(csv);
     }
 
     [Fact]

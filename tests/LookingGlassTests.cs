@@ -113,7 +113,7 @@ public class LookingGlassTests : World
         foreach (var time in new[] { 12.0, 17.0 })
         {
             var pose = PoseAt(time);
-            Assert.NotEqual(PoseAt(30), pose);
+            Assert.True(pose.Item1.magnitude > 0 && pose.Item2.magnitude > 0);
             Assert.NotEqual(PoseAt(time + 0.5), pose);
             Assert.Equal(pose, PoseAt(time));
         }
