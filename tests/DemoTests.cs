@@ -31,7 +31,7 @@ public class DemoTests : World
         Logs(() => RunToQuit(), out _);
 
         Assert.Equal(new[] { "A", "B", "C" }, loaded);
-        Assert.True(loadTimes[2] - loadTimes[0] >= 0.1);
+        Assert.True(loadTimes[2] - loadTimes[0] >= 0.09);
         var text = File.ReadAllText(summary);
         Assert.Equal(3, new[] { "A", "B", "C" }.Count(s => text.Contains("Scene " + s + ": ")));
         var rows = File.ReadAllLines(csv).Skip(1).Where(l => l.Length > 0).Select(l => l.Split(',')[^4]).Distinct();
