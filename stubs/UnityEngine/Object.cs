@@ -123,6 +123,7 @@ namespace UnityEngine
 
         internal void Destroy()
         {
+            if (destroyed) return;
             foreach (var child in transform.children.ToList())
             {
                 child.gameObject.Destroy();
