@@ -4,7 +4,7 @@ using UnityEngine;
 public class GlenzMeshDeformer : MonoBehaviour {
 	
 	Mesh deformingMesh;
-	Vector3[] originalVertices, displacedVertices;
+	Vector3[] originalVertices, originalNormals, displacedVertices;
 
 	void Awake () {
 	}
@@ -19,6 +19,7 @@ public class GlenzMeshDeformer : MonoBehaviour {
 		// it.
 		deformingMesh = GetComponent<MeshFilter>().sharedMesh;
 		originalVertices = deformingMesh.vertices;
+		originalNormals = deformingMesh.normals;
 		displacedVertices = new Vector3[originalVertices.Length];
 		for (int i = 0; i < originalVertices.Length; i++) {
 					displacedVertices[i] = originalVertices[i];
@@ -26,8 +27,9 @@ public class GlenzMeshDeformer : MonoBehaviour {
 	}
 
 	void OnDisable(){
-		// Puts the untouched vertices back so the shared mesh is not left flattened.
+		// Puts the untouched vertices and normals back so the shared mesh is not left flattened.
 		deformingMesh.vertices = originalVertices;
+		deformingMesh.normals = originalNormals;
 	}
 
 	// Update is called once per frame

@@ -29,6 +29,10 @@ public class LookingGlassRig : MonoBehaviour
 
     void Update()
     {
+        if (!this.LookingGlass)
+        {
+            return;
+        }
         var angle = LookingGlass.eulerAngles;
         // Swings the rig yaw between -22.5 and +22.5 degrees; at Time.time = pi/2 it reaches 22.5.
         angle.y = (float) (System.Math.Sin(Time.time) * 22.5);
@@ -62,6 +66,10 @@ public class LookingGlassRig : MonoBehaviour
         if (audio)
         {
             audio.enabled = false;
+        }
+        if (!this.Quilt)
+        {
+            return;
         }
         foreach (var c in Quilt.captures)
         {

@@ -310,8 +310,11 @@ public class ScreenshotBehavior : MonoBehaviour
                 var tempFile = Path.GetTempPath() + Guid.NewGuid() + FFmpegPipe.GetSuffix(this._pipe.UsedPreset);
                 args += " \"" + tempFile + "\"";
                 ProcessExecutor.exec(FFmpegConfig.BinaryPath, args);
-                // The move only happens after exec returns, but it runs even when ffmpeg failed
-                // and the temp file is missing.
+                // When ffmpeg failed and made no temp file, the capture is kept without audio.
+                if (!File.Exists(tempFile))
+                {
+                    return;
+                }
                 File.Delete(this._pipe.Filename);
                 File.Move(tempFile, this._pipe.Filename);
             }

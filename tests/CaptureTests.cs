@@ -79,6 +79,9 @@ public class CaptureTests : World, IDisposable
         Assert.Equal(new[] { "capture.mp4" }, files);
         var streams = Run("ffprobe", "-v error -show_entries stream=codec_type -of csv=p=0 " + Path.Combine(Output, files[0]));
         Assert.Equal(new[] { "video", "audio" }, streams.Split('\n', StringSplitOptions.RemoveEmptyEntries));
+
+        Player.Reset();
+        Assert.Equal(new[] { "capture.mp4" }, Capture("-capture-format", "H264Default", "-capture-music", "missing.wav"));
     }
 
     [Fact]

@@ -83,8 +83,9 @@ public class EffectTests : World
     [Fact]
     public void GlenzVerticesBelowTheFloorComeUpAndDisablingRestoresThem()
     {
-        var original = new[] { new Vector3(0, -1, 0), new Vector3(1, 1, 0) };
-        var mesh = new Mesh { vertices = original };
+        var original = new[] { new Vector3(0, -1, 0), new Vector3(1, 1, 0), new Vector3(0, 1, 1) };
+        var normals = new[] { new Vector3(0, 1, 0), new Vector3(0, 1, 0), new Vector3(0, 1, 0) };
+        var mesh = new Mesh { vertices = original, normals = normals, triangles = new[] { 0, 1, 2 } };
         var glenz = Add<MeshFilter>("Glenz");
         glenz.sharedMesh = mesh;
         glenz.transform.localPosition = new Vector3(0, 0.5f, 0);
@@ -95,6 +96,7 @@ public class EffectTests : World
         Assert.Equal(1f, mesh.vertices[1].y, 5);
         deformer.enabled = false;
         Assert.Equal(original, mesh.vertices);
+        Assert.Equal(normals, mesh.normals);
     }
 
     [Fact]

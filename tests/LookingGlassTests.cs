@@ -57,6 +57,15 @@ public class LookingGlassTests : World
         rig.enabled = false;
         Assert.False(rig.Camera.enabled);
         Assert.All(quilt.captures, c => Assert.Equal((0f, null), (c.deltaHorizontalAngle, c.Cam.targetTexture)));
+
+        Player.Reset();
+        rig = Add<LookingGlassRig>("Rig");
+        rig.LookingGlass = new GameObject("Looking Glass").transform;
+        rig.Camera = Add<Camera>("Rig Camera");
+        string errors;
+        Logs(() => Player.Frame(), out errors);
+        Assert.Contains("Could not find default Quilt", errors);
+        Assert.DoesNotContain("Exception", errors);
     }
 
     [Fact]
@@ -120,6 +129,6 @@ public class LookingGlassTests : World
 
         var collector = new Collector();
         track.GatherProperties(director, collector);
-        Assert.Equal(6, collector.names.Distinct().Count(n => n.StartsWith("m_LocalPosition.") || n.StartsWith("m_LocalRotation.")));
+        Assert.Equal(7, collector.names.Distinct().Count(n => n.StartsWith("m_LocalPosition.") || n.StartsWith("m_LocalRotation.")));
     }
 }

@@ -46,6 +46,7 @@ public class ProceduralMotionTrack : TrackAsset
         driver.AddFromName<Transform>(go, "m_LocalRotation.x");
         driver.AddFromName<Transform>(go, "m_LocalRotation.y");
         driver.AddFromName<Transform>(go, "m_LocalRotation.z");
+        driver.AddFromName<Transform>(go, "m_LocalRotation.w");
     }
 
     #endregion
