@@ -21,6 +21,10 @@ public class GradientShaderBehavior : MonoBehaviour {
 	}
 
 	void ApplyGradient(){
+		// The texture of the call before is released, as a new one takes its place.
+		if (texture) {
+			DestroyImmediate (texture);
+		}
 		if (!material.HasProperty (textureName)) {
 			Debug.LogWarning ("property " + textureName + " does not exist. Ignoring gradient.");
 			texture = null;

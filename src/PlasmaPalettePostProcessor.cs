@@ -12,6 +12,10 @@ public class PlasmaPalettePostprocessor : MonoBehaviour {
 		_material = new Material (shader){ hideFlags = HideFlags.HideAndDontSave };
 	}
 
+	void OnDestroy(){
+		DestroyImmediate (_material);
+	}
+
 	// Update is called once per frame
 	void Update () {
 		_material.SetColor ("_C0", C0);

@@ -26,7 +26,7 @@ public class PlasmaQuadDistribute : MonoBehaviour {
 		var farClip = Capture.farClipFactor - 0.01f;
 		// Spreads the children evenly. For example, near factor 1, far factor 4 and four children
 		// give -0.99, 0.67, 2.33, 3.99.
-		var dz = (farClip - nearClip) / (transform.childCount - 1);
+		var dz = (farClip - nearClip) / Mathf.Max(1, transform.childCount - 1);
 
 		for (int i = 0; i < transform.childCount; i++) {
 			var child = transform.GetChild (i);

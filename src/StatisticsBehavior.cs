@@ -151,7 +151,7 @@ public class StatisticsBehavior : MonoBehaviour
                 lastSceneName = f.sceneName;
             }
             sb.Append(metaLine);
-            sb.AppendLine(FormattableString.Invariant($",{f.sceneName},{f.duration:F1},{relFrameNo},{absFrameNo}"));
+            sb.AppendLine(FormattableString.Invariant($",{csvCell(f.sceneName)},{f.duration:F1},{relFrameNo},{absFrameNo}"));
             absFrameNo++;
             relFrameNo++;
         }

@@ -31,6 +31,7 @@ namespace General
             if (!process.Start())
             {
                 Debug.LogErrorFormat("unable to execute {0}", process.StartInfo.FileName);
+                process.Dispose();
                 return;
             }
             var start = DateTime.Now;
@@ -79,6 +80,7 @@ namespace General
                 Debug.LogErrorFormat("failed with exit code {0}", process.ExitCode);
                 Debug.LogErrorFormat("{0} {1}", process.StartInfo.FileName, process.StartInfo.Arguments);
             }
+            process.Dispose();
         }
     }
 }

@@ -38,10 +38,13 @@ namespace UnityEngine
                 go.Destroy();
                 return;
             }
-            var component = (Component)obj;
-            Player.Disable(component);
-            component.destroyed = true;
-            component.gameObject.components.Remove(component);
+            var component = obj as Component;
+            if (component != null)
+            {
+                Player.Disable(component);
+                component.gameObject.components.Remove(component);
+            }
+            obj.destroyed = true;
         }
 
         public static void DontDestroyOnLoad(Object target)
