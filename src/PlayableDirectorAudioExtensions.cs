@@ -25,7 +25,7 @@ public static class PlayableDirectorAudioExtensions
         return audio;
     }
 
-    public static TimelineClip GetSynClip(this AudioTrack at)
+    public static TimelineClip GetSyncClip(this AudioTrack at)
     {
         // The first clip on the track is taken as the sync clip; any further clips are ignored.
         var clip = at.GetClips().FirstOrDefault();
@@ -52,6 +52,6 @@ public static class PlayableDirectorAudioExtensions
         {
             return null;
         }
-        return audio.GetSynClip();
+        return audio.GetSyncClip();
     }
 }

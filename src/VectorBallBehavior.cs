@@ -14,7 +14,7 @@ public class VectorBallBehavior : MonoBehaviour {
 
 	Transform[] _dots;
 
-	void _initalizeImpl() {
+	void _initializeImpl() {
 		_impl = new VectorBallsImpl();
 		_impl.setup_dots();
 	}
@@ -29,7 +29,7 @@ public class VectorBallBehavior : MonoBehaviour {
 	}
 
 	void _initializeParticles(){
-		_initalizeImpl();
+		_initializeImpl();
 		_destroyChildren();
 		_dots = new Transform[VectorBallsImpl.MAXDOTS];
 		for (int i = 0; i < VectorBallsImpl.MAXDOTS; i++) {
@@ -44,7 +44,7 @@ public class VectorBallBehavior : MonoBehaviour {
 	void _updateParticlesAndTransform() {
 		// VectorBallsImpl only steps forward, so moving Frame back rebuilds and replays it.
 		if (_impl == null || Frame < _impl._frame) {
-			_initalizeImpl ();
+			_initializeImpl ();
 		}
 		// There are no children until _initializeParticles has created them.
 		if (transform.childCount <= 0) {
