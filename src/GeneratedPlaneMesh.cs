@@ -69,7 +69,7 @@ public class GeneratedPlaneMesh : MonoBehaviour
         {
             LocalSpace = localSpace,
             Index = vertices.Count - 1,
-            ViewSpace = _viewSpaceFromLocal(localSpace),
+            ViewSpace = vs,
             ViewSpace2D = vs2D,
         };
     }

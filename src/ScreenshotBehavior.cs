@@ -59,8 +59,7 @@ public class ScreenshotBehavior : MonoBehaviour
             throw new Exception(string.Format("Found {0} at {1} but unable to find Behavior {2}",
                 objectName, obj.scene.name, typeof(T).Name));
         }
-        // Looks the component up a second time; the result is the same behavior checked above.
-        return obj.GetComponent<T>();
+        return behavior;
     }
 
     public void AutofillRenderCamera()

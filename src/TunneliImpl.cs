@@ -41,12 +41,12 @@ public class TunneliImpl {
 
 	static float sinit(int f4k) {
 		f4k %= 4096;
-		return (float)sin_lookup(f4k * 32768f / 128f) * (1f * f4k * 3f / 128f) / TRIG_MAX_RATIO;
+		return (float)sin_lookup(f4k * 32768f / 128f) * (f4k * 3f / 128f) / TRIG_MAX_RATIO;
 	}
 
 	static float cosit(int f2k) {
 		f2k %= 2048;
-		return (float)cos_lookup(f2k * 32768f / 128f) * (1f * f2k * 4f / 64f) / TRIG_MAX_RATIO;
+		return (float)cos_lookup(f2k * 32768f / 128f) * (f2k * 4f / 64f) / TRIG_MAX_RATIO;
 	}
 
 	/// <summary>

@@ -42,8 +42,8 @@ public class VectorBallsImpl {
 	/// <summary>
 	/// Angle in 1024ths of a turn, result in -255..255. For example, sin1024(256) = 255.
 	/// </summary>
-	static int sin1024(int deg1024) { return (int)(Math.Sin(deg1024 * 2 * System.Math.PI / (1 << 10)) * ((1 << 8) - 1)); }
-	static int cos1024(int deg1024) { return (int)(Math.Cos(deg1024 * 2 * System.Math.PI / (1 << 10)) * ((1 << 8) - 1)); }
+	static int sin1024(int deg1024) { return (int)(Math.Sin(deg1024 * 2 * Math.PI / (1 << 10)) * ((1 << 8) - 1)); }
+	static int cos1024(int deg1024) { return (int)(Math.Cos(deg1024 * 2 * Math.PI / (1 << 10)) * ((1 << 8) - 1)); }
 
 	public void setup_dots () {
 		// Resetting the frame lets a fresh setup replay from frame 0.
@@ -127,7 +127,7 @@ public class VectorBallsImpl {
 		{
 			_local_frame++;
 			// f restarts at the start of the second phase.
-			if (_local_frame == 500) f = (0);
+			if (_local_frame == 500) f = 0;
 
 			// Exactly one dot is respawned per frame, in the shuffled order, wrapping round.
 			i = dottaul[j]; j++; j %= dotnum;
@@ -145,7 +145,7 @@ public class VectorBallsImpl {
 				dot[i].x = cos1024(f * 15) * 55;
 				dot[i].y = dropper;
 				dot[i].z = sin1024(f * 15) * 55;
-				dot[i].yadd = -0b100000100;
+				dot[i].yadd = -260;
 			}
 			else if (_local_frame < 1700)
 			{
